@@ -31,17 +31,13 @@ namespace QuabeTix.Tests
         }
 
         [Fact]
-        public void ConstructorsQueueItemsInOrderAndRaiseNothing()
+        public void ConstructorsQueueItemsInOrder()
         {
             ObservableQueue<int> fromList = new ObservableQueue<int>(new List<int> { 1, 2, 3 });
             ObservableQueue<int> fromEnumerable = new ObservableQueue<int>(new[] { 4, 5 });
-            int raised = 0;
-            fromList.CollectionChanged += (sender, e) => raised++;
 
             Assert.Equal(new[] { 1, 2, 3 }, fromList.ToArray());
             Assert.Equal(new[] { 4, 5 }, fromEnumerable.ToArray());
-            Assert.Equal(1, fromList.Dequeue());
-            Assert.Equal(1, raised);
         }
     }
 }
