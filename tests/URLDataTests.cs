@@ -54,6 +54,20 @@ namespace QuabeTix.Tests
         }
 
         [Fact]
+        public void LaterResponseWithMoreEntriesAddsThem()
+        {
+            URLData urlData = Serve("a=1", "URLData");
+            urlData.Refresh();
+
+            File.WriteAllText(file, "a=2&b=7");
+            urlData.Refresh();
+
+            Assert.Equal(new[] { "a", "b" }, urlData.VariableNames);
+            Assert.Equal(new[] { "1", "none" }, urlData.VariablePreviousData);
+            Assert.Equal(new[] { "2", "7" }, urlData.VariableData);
+        }
+
+        [Fact]
         public void OtherTypeFillsNoList()
         {
             URLData urlData = Serve("a=1&b=2", "XMLData");

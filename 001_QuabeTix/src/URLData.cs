@@ -74,8 +74,8 @@ namespace QuabeTix
                             string[] valueSeparators = { ValueSeparator };
                             string[] varData = line.Split(valueSeparators, StringSplitOptions.None);
                             // The first call builds the lists. Later calls match entries by
-                            // position only, so responses must keep the same order and have no
-                            // more entries than the first one.
+                            // position only, so responses must keep the same order. An entry past
+                            // the end of the lists is added, starting from InitialValue.
                             if (InitializeData == true)
                             {
                                 //Populate the VariableNames string array
@@ -97,6 +97,12 @@ namespace QuabeTix
                             }
                             else
                             {
+                                if (index == VariableNames.Count)
+                                {
+                                    VariableNames.Add(varData[0]);
+                                    VariablePreviousData.Add(InitialValue);
+                                    VariableData.Add(InitialValue);
+                                }
                                 // Save the current reading before overwriting it, so both the
                                 // previous and the current value are available after each refresh.
                                 VariablePreviousData[index] = VariableData[index];

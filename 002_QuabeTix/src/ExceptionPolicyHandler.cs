@@ -160,8 +160,11 @@ namespace QuabeTix
                 // create the document
                 XmlDocument QuabeTix = new XmlDocument();
 
-                // load the document using the reader
-                QuabeTix.Load(reader);
+                // load the document using the reader, which is closed afterwards even if loading fails
+                using (reader)
+                {
+                    QuabeTix.Load(reader);
+                }
 
                 // the root node and verify the name of the root is "QuabeTix" if not thrown an exception
                 XmlElement root = QuabeTix.DocumentElement;
@@ -313,12 +316,17 @@ namespace QuabeTix
                 // The log file is opened only after the whole file has been read, because
                 // ErrorLogFilename is not known until then. FileMode.Append keeps earlier runs'
                 // entries, and FileShare.Read lets other programs read the log while it is open.
-                FileStream logFileStream = new FileStream(ErrorLogFilename, FileMode.Append, FileAccess.Write, FileShare.Read);
-                logWriter = new StreamWriter(logFileStream);
-                // The start line marks each run in the shared log, using the same timestamp format
-                // as the error entries.
-                logWriter.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ", " + AppDomain.CurrentDomain.FriendlyName + " started");
-                logWriter.Flush();
+                // With no ErrorLog element no log is opened, but a rule that reports to the log file
+                // then still fails here, as it has no file name.
+                if (ErrorLogFilename != null || ExceptionPolicyItems.Exists(item => item.Report != null && item.Report.Contains("Logfile")))
+                {
+                    FileStream logFileStream = new FileStream(ErrorLogFilename, FileMode.Append, FileAccess.Write, FileShare.Read);
+                    logWriter = new StreamWriter(logFileStream);
+                    // The start line marks each run in the shared log, using the same timestamp format
+                    // as the error entries.
+                    logWriter.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ", " + AppDomain.CurrentDomain.FriendlyName + " started");
+                    logWriter.Flush();
+                }
             }
             catch (Exception exception)
             {
