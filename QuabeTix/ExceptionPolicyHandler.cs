@@ -52,8 +52,6 @@ namespace QuabeTix
         {
             string sExceptionType = exception.GetType().ToString();
 
-            int exitCode;
-
             foreach (ExceptionPolicyItem exceptionPolicyItem in ExceptionPolicyItems)
             {
                 // continue or exit ?
@@ -76,8 +74,7 @@ namespace QuabeTix
                             // here and the exit code is still returned to the caller.
                             applicationObject.Shutdown(exceptionPolicyItem.ExitCode);
                         }
-                        exitCode = exceptionPolicyItem.ExitCode;
-                        return exitCode;
+                        return exceptionPolicyItem.ExitCode;
                     }
                 }
                 else
@@ -94,8 +91,7 @@ namespace QuabeTix
                         {
                             applicationObject.Shutdown(exceptionPolicyItem.ExitCode);
                         }
-                        exitCode = exceptionPolicyItem.ExitCode;
-                        return exitCode;
+                        return exceptionPolicyItem.ExitCode;
                     }
                 }
 

@@ -12,10 +12,7 @@ namespace QuabeTix
             // A non-string value becomes null and yields "*". For example, "2" gives "2*", a
             // star-sized grid length.
             string str = value as string;
-            string strConversion;
-            strConversion = str + "*";
-            
-            return strConversion;
+            return str + "*";
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
