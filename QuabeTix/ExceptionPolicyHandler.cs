@@ -11,14 +11,14 @@ namespace QuabeTix
         public ExceptionPolicyItem()
         {
         }
-        public ExceptionPolicyItem(string exceptionType, string context, bool rethrow, bool conTinue, bool Message, string report)
+        public ExceptionPolicyItem(string exceptionType, string context, bool rethrow, bool @continue, bool message, string report)
         {
             this.ExceptionType = exceptionType;
             this.Context = context;
             this.Rethrow = rethrow;
-            this.Continue = conTinue;
+            this.Continue = @continue;
             this.Report = report;
-            this.Message = Message;
+            this.Message = message;
         }
         public string ExceptionType { get; set; }
         public int    ExitCode      { get; set; }
